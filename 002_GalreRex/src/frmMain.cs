@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using CALVOBEX.Web;
+using GDS.Web;
 
 namespace GalreRex
 {
@@ -439,6 +439,7 @@ namespace GalreRex
             pictureBox1.SizeMode = PictureBoxSizeMode.AutoSize;
             pictureBox1.TabIndex = 20;
             pictureBox1.TabStop = false;
+            pictureBox1.Click += new EventHandler(pictureBox1_Click);
             // 
             // cmdReadME
             // 
