@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using GartisDNS_DDNS;
+using GDS.Web;
+using Xunit;
+
+namespace GartisDNS.Tests
+{
+    public class UpdateTests : IDisposable
+    {
+        private readonly string _prefix = FreePrefix();
+        private readonly DdnsGateway.Gateway _gateway;
+
+        public UpdateTests()
+        {
+            File.Delete(cGratisDNSFunctions.SettingsFile);
+            _gateway = new DdnsGateway.Gateway(_prefix, new[] { "user0:pw0:example.dk" });
+            _gateway.Start();
+        }
+
+        public void Dispose()
+        {
+            _gateway.Stop();
+            File.Delete(cGratisDNSFunctions.SettingsFile);
+        }
+
+        private static string FreePrefix()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+            listener.Stop();
+            return "http://127.0.0.1:" + port + "/";
+        }
+
+        private List<GDSDDNSValues> SetsAtGateway()
+        {
+            List<GDSDDNSValues> sets = SettingsTests.TenSets();
+            sets.ForEach(set => set.URL = _prefix + "ddns.phtml");
+            return sets;
+        }
+
+        [Fact]
+        public void UpdateSendsTheSetAndKeepsTheAnswer()
+        {
+            List<GDSDDNSValues> sets = SetsAtGateway();
+            sets[0].IP = "192.0.2.7";
+            cGratisDNSFunctions.UpdateToGratisDNS(0, ref sets);
+            Assert.StartsWith("OK", sets[0].LastResponse);
+            Assert.Contains("h0.example.dk", sets[0].LastResponse);
+            Assert.Contains("192.0.2.7", sets[0].LastResponse);
+
+            // Without IP the gateway takes the caller's address.
+            sets[0].IP = "";
+            cGratisDNSFunctions.UpdateToGratisDNS(0, ref sets);
+            Assert.Contains("Address: 127.0.0.1", sets[0].LastResponse);
+        }
+
+        [Fact]
+        public void RefusalBecomesLastResponse()
+        {
+            List<GDSDDNSValues> sets = SetsAtGateway();
+            sets[0].Password = "wrong";
+            cGratisDNSFunctions.UpdateToGratisDNS(0, ref sets);
+            Assert.Contains("wrong username or password", sets[0].LastResponse);
+        }
+
+        [Fact]
+        public void UnreachableGatewayThrows()
+        {
+            List<GDSDDNSValues> sets = SettingsTests.TenSets();
+            sets[0].URL = FreePrefix() + "ddns.phtml";
+            Assert.Throws<WebException>(() => cGratisDNSFunctions.UpdateToGratisDNS(0, ref sets));
+        }
+
+        private class StartedService : Service1
+        {
+            public void Start()
+            {
+                OnStart(new string[0]);
+            }
+
+            public void End()
+            {
+                OnStop();
+            }
+        }
+
+        [Fact]
+        public void ServiceSendsDueSetsAtStart()
+        {
+            List<GDSDDNSValues> sets = SetsAtGateway();
+            // Set 0 is enabled and due, set 1 disabled, set 2 enabled but updated just now.
+            sets[0].Enabled = true;
+            sets[1].Enabled = false;
+            sets[2].Enabled = true;
+            sets[2].Interval = 576;
+            sets[2].LastUpdated = DateTime.Now;
+            string error = "";
+            cGratisDNSFunctions.SaveSettings(sets, ref error);
+
+            DateTime started = DateTime.Now;
+            StartedService service = new StartedService();
+            service.Start();
+            service.End();
+
+            List<GDSDDNSValues> loaded = null;
+            Assert.True(cGratisDNSFunctions.LoadSettings(ref loaded, false, ref error));
+            Assert.StartsWith("OK<br>Host: h0.example.dk", loaded[0].LastResponse);
+            Assert.True(loaded[0].LastUpdated >= started);
+            Assert.Equal("answer 1", loaded[1].LastResponse);
+            Assert.Equal(sets[1].LastUpdated, loaded[1].LastUpdated);
+            Assert.Equal("answer 2", loaded[2].LastResponse);
+        }
+    }
+}
