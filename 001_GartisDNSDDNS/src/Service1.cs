@@ -12,6 +12,7 @@ namespace GartisDNS_DDNS
     {
         Timer _Timer;
         int _Errors = 0;
+        object _Lock = new object();
 
 
         protected override void Dispose(bool disposing)
@@ -53,66 +54,79 @@ namespace GartisDNS_DDNS
         }
         private void _Timer_Elapsed(Object sender, ElapsedEventArgs e)
         {
-            try
+            // Passes run one at a time: a pass that outlasts the interval would otherwise run beside
+            // the next tick's pass on another thread, sending the same sets twice.
+            lock (_Lock)
             {
-                // The timer starts with a 2 second delay; after the first tick the interval is
-                // raised to 60000 ms and stays there.
-                if (_Timer.Interval < _Interval)
+                int errorsBefore = _Errors;
+                try
                 {
-                    _Timer.Interval = _Interval;
-                }
-
-                List<GDSDDNSValues> ddnsValues = new List<GDSDDNSValues>();
-                string sErrMsg = "";
-                if (cGratisDNSFunctions.LoadSettings(ref ddnsValues, false, ref sErrMsg))
-                {
-                    // The index runs 0 to 9, so the loaded list must hold at least ten entries or
-                    // the indexer throws, which counts as one error.
-                    for (int i = 0; i <= 9; i++)
+                    // The timer starts with a 2 second delay; after the first tick the interval is
+                    // raised to 60000 ms and stays there.
+                    if (_Timer.Interval < _Interval)
                     {
-                        if (ddnsValues[i].Enabled && ddnsValues[i].IsValid)
-                        {
-                            TimeSpan tsBeenToolong = DateTime.Now - ddnsValues[i].LastUpdated;
-                            // The entry is due when its Interval in minutes has passed since
-                            // LastUpdated, e.g. Interval 30 and last update 31 minutes ago.
-                            if (ddnsValues[i].ServiceImmediateUpdate || (tsBeenToolong.TotalMinutes >= ddnsValues[i].Interval))
-                            {
-                                cGratisDNSFunctions.UpdateToGratisDNS(i, ref ddnsValues);
-                                if (!cGratisDNSFunctions.SaveLastResponse(i, ddnsValues[i].LastResponse, ref sErrMsg))
-                                {
-                                    _Errors++;
-                                    EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
-                                }
+                        _Timer.Interval = _Interval;
+                    }
 
-                                if (!cGratisDNSFunctions.SaveUpdateTime(i, DateTime.Now, ref sErrMsg))
+                    List<GDSDDNSValues> ddnsValues = new List<GDSDDNSValues>();
+                    string sErrMsg = "";
+                    if (cGratisDNSFunctions.LoadSettings(ref ddnsValues, false, ref sErrMsg))
+                    {
+                        // The index runs 0 to 9, so the loaded list must hold at least ten entries or
+                        // the indexer throws, which counts as one error.
+                        for (int i = 0; i <= 9; i++)
+                        {
+                            if (ddnsValues[i].Enabled && ddnsValues[i].IsValid)
+                            {
+                                TimeSpan tsBeenToolong = DateTime.Now - ddnsValues[i].LastUpdated;
+                                // The entry is due when its Interval in minutes has passed since
+                                // LastUpdated, e.g. Interval 30 and last update 31 minutes ago.
+                                // ServiceImmediateUpdate makes it due only in the pass that OnStart
+                                // runs, the one call without a sender; timer ticks follow the Interval.
+                                if ((ddnsValues[i].ServiceImmediateUpdate && sender == null) || (tsBeenToolong.TotalMinutes >= ddnsValues[i].Interval))
                                 {
-                                    _Errors++;
-                                    EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
+                                    cGratisDNSFunctions.UpdateToGratisDNS(i, ref ddnsValues);
+                                    if (!cGratisDNSFunctions.SaveLastResponse(i, ddnsValues[i].LastResponse, ref sErrMsg))
+                                    {
+                                        _Errors++;
+                                        EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
+                                    }
+
+                                    if (!cGratisDNSFunctions.SaveUpdateTime(i, DateTime.Now, ref sErrMsg))
+                                    {
+                                        _Errors++;
+                                        EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
+                                    }
                                 }
                             }
                         }
                     }
+                    else
+                    {
+                        _Errors++;
+                        EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
                     _Errors++;
-                    EventLog.WriteEntry("Error:" + sErrMsg, EventLogEntryType.Error);
+                    EventLog.WriteEntry("Error:" + ex.ToString(), EventLogEntryType.Error);
                 }
-            }
-            catch (Exception ex)
-            {
-                _Errors++;
-                EventLog.WriteEntry("Error:" + ex.ToString(), EventLogEntryType.Error);
-            }
 
-            // Errors are never reset, so five failures across any number of ticks stop the
-            // service.
-            if (_Errors >= _MaxErrors)
-            {
-                _Timer.Stop();
-                _Timer.Enabled = false;
-                EventLog.WriteEntry("Too many errors (" + _Errors.ToString() + " stopping.)", EventLogEntryType.Error);
-                this.Stop();
+                // A pass without errors resets the count, so only five errors with no clean pass
+                // between them stop the service.
+                if (_Errors == errorsBefore)
+                {
+                    _Errors = 0;
+                }
+
+                if (_Errors >= _MaxErrors)
+                {
+                    _Timer.Stop();
+                    _Timer.Enabled = false;
+                    EventLog.WriteEntry("Too many errors (" + _Errors.ToString() + " stopping.)", EventLogEntryType.Error);
+                    this.Stop();
+                }
             }
         }
 
