@@ -543,8 +543,8 @@ namespace GalreRex
         private bool _changed = false;
         /// <summary>
         /// While true, the change handlers skip writing into _values, so filling the controls from
-        /// a configuration set does not count as a user edit. It is cleared only after LoadSettings
-        /// has filled the form in Form1_Load.
+        /// a configuration set does not count as a user edit. It is cleared after LoadSettings
+        /// has filled the form in Form1_Load, and set again while cmbSet_SelectedIndexChanged fills it.
         /// </summary>
         private bool _loading = true;
         private string dateFormat = "dd-MM-yyyy HH:mm:ss";
@@ -592,8 +592,7 @@ namespace GalreRex
             // controls now that the guard lets it through. This also fills chkEnabled, which
             // LoadSettings does not set.
             cmbSet_SelectedIndexChanged(null, null);
-            // Filling the controls just above fires the change handlers, which set _changed; it is
-            // reset so that closing without edits asks no question.
+            // Reset so that closing without edits asks no question.
             _changed = false;
             this.Location =
                 new Point(Screen.PrimaryScreen.Bounds.Width/2 - this.Width/2,
@@ -705,6 +704,11 @@ namespace GalreRex
                 // Only the selected set is changed, and only outside loading. The label below is
                 // refreshed in every case.
                 _values[cmbSet.SelectedIndex].Interval = Convert.ToInt32(udInterval.Value);
+                // Calls without a sender only refresh the label; a change of the control is an edit.
+                if (sender != null)
+                {
+                    _changed = true;
+                }
             }
 
             // Shows the interval broken into days, hours and minutes; the default of 576 minutes
@@ -732,6 +736,8 @@ namespace GalreRex
         {
             if (!_loading)
             {
+                // Filling the controls from the set is loading too, so it marks no edit.
+                _loading = true;
                 this.txtURL.Text = _values[cmbSet.SelectedIndex].URL;
                 this.txtUsername.Text = _values[cmbSet.SelectedIndex].Username;
                 this.txtPassword.Text = _values[cmbSet.SelectedIndex].Password;
@@ -744,6 +750,7 @@ namespace GalreRex
                 webCtl.DocumentText = _values[cmbSet.SelectedIndex].LastResponse;
                 this.lbLast.Text = _values[cmbSet.SelectedIndex].LastUpdated.ToString(dateFormat);
                 this.chkServiceImmediateUpdate.Checked = _values[cmbSet.SelectedIndex].ServiceImmediateUpdate;
+                _loading = false;
             }
             udInterval_ValueChanged(null, null);
         }
@@ -851,6 +858,7 @@ namespace GalreRex
         {
             frmReadMe fw = new frmReadMe();
             fw.ShowDialog(this);
+            fw.Dispose();
         }
 
         private void chkServiceImmediateUpdate_CheckedChanged(object sender, EventArgs e)

@@ -36,6 +36,10 @@ namespace GartisDNS.Tests
             Control<ComboBox>(form, "cmbSet").SelectedIndex = 1;
             Assert.Equal("user1", Control<TextBox>(form, "txtUsername").Text);
             Assert.Equal(16m, Control<NumericUpDown>(form, "udInterval").Value);
+            // Switching sets is no edit, so closing would ask nothing; an interval edit alone asks.
+            Assert.False(Control<bool>(form, "_changed"));
+            Control<NumericUpDown>(form, "udInterval").Value = 30;
+            Assert.True(Control<bool>(form, "_changed"));
 
             Control<TextBox>(form, "txtUsername").Text = "edited";
             Control<Button>(form, "cmdOK").PerformClick();
@@ -43,6 +47,7 @@ namespace GartisDNS.Tests
             List<GDSDDNSValues> loaded = null;
             Assert.True(cGratisDNSFunctions.LoadSettings(ref loaded, false, ref error));
             Assert.Equal("edited", loaded[1].Username);
+            Assert.Equal(30, loaded[1].Interval);
             Assert.Equal("user0", loaded[0].Username);
         }
     }
