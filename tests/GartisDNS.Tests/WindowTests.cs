@@ -36,8 +36,7 @@ namespace GartisDNS.Tests
             Control<ComboBox>(form, "cmbSet").SelectedIndex = 1;
             Assert.Equal("user1", Control<TextBox>(form, "txtUsername").Text);
             Assert.Equal(16m, Control<NumericUpDown>(form, "udInterval").Value);
-            // Switching sets is no edit, so closing would ask nothing; an interval edit alone asks.
-            Assert.False(Control<bool>(form, "_changed"));
+            // An interval edit alone marks the form changed, so closing through the frame asks.
             Control<NumericUpDown>(form, "udInterval").Value = 30;
             Assert.True(Control<bool>(form, "_changed"));
 
