@@ -89,7 +89,7 @@ namespace GalreRex
             // label1
             // 
             label1.AutoSize = true;
-            label1.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label1.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label1.Location = new Point(16, 24);
             label1.Name = "label1";
             label1.Size = new Size(143, 13);
@@ -109,7 +109,7 @@ namespace GalreRex
             // label2
             // 
             label2.AutoSize = true;
-            label2.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label2.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label2.Location = new Point(16, 71);
             label2.Name = "label2";
             label2.Size = new Size(62, 13);
@@ -128,7 +128,7 @@ namespace GalreRex
             // label3
             // 
             label3.AutoSize = true;
-            label3.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label3.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label3.Location = new Point(16, 112);
             label3.Name = "label3";
             label3.Size = new Size(60, 13);
@@ -157,7 +157,7 @@ namespace GalreRex
             // label4
             // 
             label4.AutoSize = true;
-            label4.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label4.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label4.Location = new Point(16, 156);
             label4.Name = "label4";
             label4.Size = new Size(51, 13);
@@ -176,7 +176,7 @@ namespace GalreRex
             // label5
             // 
             label5.AutoSize = true;
-            label5.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label5.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label5.Location = new Point(16, 203);
             label5.Name = "label5";
             label5.Size = new Size(34, 13);
@@ -195,7 +195,7 @@ namespace GalreRex
             // label6
             // 
             label6.AutoSize = true;
-            label6.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label6.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label6.Location = new Point(16, 246);
             label6.Name = "label6";
             label6.Size = new Size(22, 13);
@@ -213,7 +213,7 @@ namespace GalreRex
             // 
             // cmdOK
             // 
-            cmdOK.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+            cmdOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             cmdOK.Location = new Point(590, 440);
             cmdOK.Name = "cmdOK";
             cmdOK.Size = new Size(90, 28);
@@ -224,7 +224,7 @@ namespace GalreRex
             // 
             // cmdCancel
             // 
-            cmdCancel.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+            cmdCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             cmdCancel.DialogResult = DialogResult.Cancel;
             cmdCancel.Location = new Point(686, 440);
             cmdCancel.Name = "cmdCancel";
@@ -276,7 +276,7 @@ namespace GalreRex
             // label10
             // 
             label10.AutoSize = true;
-            label10.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label10.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label10.Location = new Point(16, 287);
             label10.Name = "label10";
             label10.Size = new Size(49, 13);
@@ -286,7 +286,7 @@ namespace GalreRex
             // label11
             // 
             label11.AutoSize = true;
-            label11.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label11.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label11.Location = new Point(379, 287);
             label11.Name = "label11";
             label11.Size = new Size(72, 13);
@@ -315,7 +315,7 @@ namespace GalreRex
             // 
             // lbAbout
             // 
-            lbAbout.BackColor = Color.FromArgb(((224)), ((224)), ((224)));
+            lbAbout.BackColor = Color.FromArgb(224, 224, 224);
             lbAbout.ForeColor = Color.Gray;
             lbAbout.Location = new Point(23, 424);
             lbAbout.Name = "lbAbout";
@@ -327,7 +327,7 @@ namespace GalreRex
             // label12
             // 
             label12.AutoSize = true;
-            label12.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, ((0)));
+            label12.Font = new Font("Segoe UI", 8.25F, FontStyle.Bold, GraphicsUnit.Point, 0);
             label12.Location = new Point(379, 24);
             label12.Name = "label12";
             label12.Size = new Size(84, 13);
@@ -395,7 +395,7 @@ namespace GalreRex
             // chkEnabled
             // 
             chkEnabled.AutoSize = true;
-            chkEnabled.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((0)));
+            chkEnabled.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             chkEnabled.Location = new Point(103, 0);
             chkEnabled.Name = "chkEnabled";
             chkEnabled.Size = new Size(68, 17);
@@ -408,7 +408,7 @@ namespace GalreRex
             // cmbSet
             // 
             cmbSet.DropDownStyle = ComboBoxStyle.DropDownList;
-            cmbSet.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((0)));
+            cmbSet.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             cmbSet.FormattingEnabled = true;
             cmbSet.Location = new Point(23, 23);
             cmbSet.Name = "cmbSet";
@@ -420,7 +420,7 @@ namespace GalreRex
             // 
             lbLink.BackColor = Color.Silver;
             lbLink.Cursor = Cursors.Hand;
-            lbLink.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((0)));
+            lbLink.Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             lbLink.ForeColor = Color.Blue;
             lbLink.Location = new Point(23, 454);
             lbLink.Name = "lbLink";
@@ -476,7 +476,7 @@ namespace GalreRex
             Controls.Add(cmdOK);
             Controls.Add(lbAbout);
             DoubleBuffered = true;
-            Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((0)));
+            Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             Icon = ((Icon) (resources.GetObject("$this.Icon")));
             MaximizeBox = false;
@@ -498,11 +498,10 @@ namespace GalreRex
 
         private void DisableIENavigationSound()
         {
-            int feature = FEATURE_DISABLE_NAVIGATION_SOUNDS;
             // Applies to the whole process, so later DocumentText loads in webCtl make no click
             // sound.
             CoInternetSetFeatureEnabled(
-                feature,
+                FEATURE_DISABLE_NAVIGATION_SOUNDS,
                 SET_FEATURE_ON_PROCESS,
                 true);
         }

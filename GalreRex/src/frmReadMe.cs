@@ -29,7 +29,7 @@ namespace GalreRex
             // 
             // txtReadMe
             // 
-            txtReadMe.Anchor = ((AnchorStyles) ((((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left) | AnchorStyles.Right)));
+            txtReadMe.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             txtReadMe.BackColor = SystemColors.Window;
             txtReadMe.Location = new Point(12, 12);
             txtReadMe.Multiline = true;
@@ -56,7 +56,7 @@ namespace GalreRex
             // 
             // cmdClose
             // 
-            cmdClose.Anchor = ((AnchorStyles) ((AnchorStyles.Bottom | AnchorStyles.Right)));
+            cmdClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             cmdClose.DialogResult = DialogResult.OK;
             cmdClose.Location = new Point(442, 320);
             cmdClose.Name = "cmdClose";
@@ -75,7 +75,7 @@ namespace GalreRex
             ClientSize = new Size(544, 360);
             Controls.Add(cmdClose);
             Controls.Add(txtReadMe);
-            Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, ((0)));
+            Font = new Font("Segoe UI", 8.25F, FontStyle.Regular, GraphicsUnit.Point, 0);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
             MinimizeBox = false;
