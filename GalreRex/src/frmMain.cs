@@ -485,7 +485,7 @@ namespace GalreRex
             StartPosition = FormStartPosition.CenterScreen;
             Text = "CALVOBEX GratisDNS DDNS Service Configuration";
             FormClosing += new FormClosingEventHandler(frmMain_FormClosing);
-            Load += new EventHandler(Form1_Load);
+            Load += new EventHandler(frmMain_Load);
             ((ISupportInitialize) (udInterval)).EndInit();
             groupBox1.ResumeLayout(false);
             groupBox1.PerformLayout();
@@ -543,7 +543,7 @@ namespace GalreRex
         /// <summary>
         /// While true, the change handlers skip writing into _values, so filling the controls from
         /// a configuration set does not count as a user edit. It is cleared after LoadSettings
-        /// has filled the form in Form1_Load, and set again while cmbSet_SelectedIndexChanged fills it.
+        /// has filled the form in frmMain_Load, and set again while cmbSet_SelectedIndexChanged fills it.
         /// </summary>
         private bool _loading = true;
         private string dateFormat = "dd-MM-yyyy HH:mm:ss";
@@ -553,7 +553,7 @@ namespace GalreRex
             InitializeComponent();
             this._values = new List<GDSDDNSValues>();
             // Ten configuration sets, indexes 0 to 9, matching the ten combo entries added in
-            // Form1_Load. Every handler indexes _values by cmbSet.SelectedIndex, so both counts
+            // frmMain_Load. Every handler indexes _values by cmbSet.SelectedIndex, so both counts
             // must stay equal.
             for (int i = 0; i <= 9; i++)
             {
@@ -562,7 +562,7 @@ namespace GalreRex
             }
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void frmMain_Load(object sender, EventArgs e)
         {
             lbLink.BackColor = Color.Transparent;
             lbAbout.BackColor = Color.Transparent;
